@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
@@ -26,8 +27,8 @@ namespace Ralrolix.Start.Commons
 			protected override string ResolvePropertyName(string propertyName)
 			{
 				// Lowercases only the first character and keeps the rest, so "UserName" becomes
-				// "userName" and "ID" becomes "iD". An empty name would make Substring throw.
-				var result = propertyName.Substring(0, 1).ToLower();
+				// "userName" and "ID" becomes "iD". An empty name stays empty.
+				var result = propertyName.Substring(0, Math.Min(1, propertyName.Length)).ToLower();
 				if (propertyName.Length > 1)
 				{
 					result = result + propertyName.Substring(1, propertyName.Length - 1);
