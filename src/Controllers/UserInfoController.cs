@@ -59,8 +59,8 @@ namespace Ralrolix.Start.Controllers
             using (var dbContext = db.DbContext)
             {
                 var dingtalkUserId = User.Identity.Name;
-                var idPerson = dbContext.Queryable<AC_SysUsers>().Where(x => x.UserName == dingtalkUserId).Select(x => x.Id).First();
-                return idPerson;
+                var idUser = dbContext.Queryable<AC_SysUsers>().Where(x => x.UserName == dingtalkUserId).Select(x => x.Id).First();
+                return idUser;
             }
         }
         #endregion
