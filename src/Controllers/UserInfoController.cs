@@ -295,12 +295,12 @@ namespace Ralrolix.Start.Controllers
                 var idAuthList = dbContext.Queryable<AUTH_Role_Command>().Where(w => idRoleList.Contains(w.IdSysRoles)).Select(s => s.IdFunctionAuth).ToList();
                 // Each granted function gives one MenuCode. Several functions on one menu give
                 // repeated codes, which the Distinct further down removes.
-                var autoMenuList = dbContext.Queryable<BA_FunctionAuth>().Where(w => idAuthList.Contains(w.Id)).Select(s => s.MenuCode).ToList();
+                var authMenuList = dbContext.Queryable<BA_FunctionAuth>().Where(w => idAuthList.Contains(w.Id)).Select(s => s.MenuCode).ToList();
                 var menuList = dbContext.Queryable<BA_SysMenu>().ToList();
                 List<string> allMenuCodeList = new List<string>();
-                if (autoMenuList.Count() > 0)
+                if (authMenuList.Count() > 0)
                 {
-                    foreach (var item in autoMenuList)
+                    foreach (var item in authMenuList)
                     {
                         allMenuCodeList.Add(item);
                         // The walk stops at an empty or missing parent code. Only three levels
